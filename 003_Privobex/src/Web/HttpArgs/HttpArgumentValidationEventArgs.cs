@@ -1,0 +1,11 @@
+using System;
+using System.Web;
+
+namespace Privobex.Web.HttpArgs
+{
+    public sealed class HttpArgumentValidationEventArgs
+        : EventArgs
+    {
+        public HttpContext Context { get; internal set; }
+    }
+}

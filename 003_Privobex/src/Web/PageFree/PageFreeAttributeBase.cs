@@ -1,0 +1,13 @@
+using System;
+
+namespace Privobex.Web.PageFree
+{
+    /// <summary>
+    /// Do not use; will be expanded for Phase Two.
+    /// </summary>
+    public abstract class PageFreeAttributeBase
+        : Attribute
+    {
+        internal PageFreeAttributeBase() { }
+    }
+}
