@@ -35,6 +35,30 @@ namespace Privobex
 		}
         
         /// <summary>
+        /// Returns the first of <paramref name="values"/> that is not null, or null.
+        /// </summary>
+        public static object Coalesce(params object[] values)
+        {
+            return values.FirstOrDefault(v => v != null);
+        }
+
+        /// <summary>
+        /// Returns the text of the first of <paramref name="values"/> whose text is not empty, or null.
+        /// </summary>
+        public static string CoalesceStr(params object[] values)
+        {
+            return values.Select(v => v == null ? null : v.ToString()).FirstOrDefault(s => !string.IsNullOrEmpty(s));
+        }
+
+        /// <summary>
+        /// Concatenates <paramref name="values"/>, or returns an empty string when any of them is null or empty.
+        /// </summary>
+        public static string ConcatNE(params string[] values)
+        {
+            return values.Any(string.IsNullOrEmpty) ? string.Empty : string.Concat(values);
+        }
+
+        /// <summary>
         /// Checks if the provided, non-null object has any attributes of type <typeparamref name="T"/> and returns the first if possible; 
         /// otherwise null/default(<typeparamref name="T"/>).
         /// </summary>

@@ -4,6 +4,8 @@ using System.Data;
 
 namespace Privobex.BuildMaster.Templating
 {
+    using Util = Privobex.Util;
+
     public sealed class DataContext
     {
         public DataContext(params DataSet[] dataSets)

@@ -6,6 +6,8 @@ using System.Text.RegularExpressions;
 
 namespace Privobex.BuildMaster.Templating
 {
+    using Util = Privobex.Util;
+
     public class MathExpressionFragment : BlockTemplateFragment
     {
         private static readonly Regex MathRegex = new Regex(@"^((?<sym>[^\+\-\*\/]+)(?<op>[\+\-\*\/])?)+$", RegexOptions.Compiled | RegexOptions.Singleline);
@@ -34,7 +36,7 @@ namespace Privobex.BuildMaster.Templating
                 if (opCount < m.Groups["op"].Captures.Count)
                 {
                     Capture opCapture = m.Groups["op"].Captures[opCount++];
-                    while (opstack.Count > 0 && Array.IndexOf(Precedence, opCapture.Value) < Array.IndexOf(Precedence, opstack.Peek()))
+                    while (opstack.Count > 0 && Array.IndexOf(Precedence, opCapture.Value) >= Array.IndexOf(Precedence, opstack.Peek()))
                         postfix.Add(new ExpressionElement() { Value = opstack.Pop(), IsOperator = true });
                     opstack.Push(opCapture.Value);
                 }

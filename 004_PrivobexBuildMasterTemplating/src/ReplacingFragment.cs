@@ -6,6 +6,8 @@ using System.IO;
 
 namespace Privobex.BuildMaster.Templating
 {
+    using Util = Privobex.Util;
+
     public sealed class ReplacingFragment : TemplateFragment
     {
         private static readonly Regex ValueReplacement = new Regex("%(?<dexp>[^%]*?)%", RegexOptions.Compiled | RegexOptions.Multiline);
