@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Web;
 using System.Web.Hosting;
@@ -36,7 +37,8 @@ namespace Privobex.Tests
             Tracer.Warning("w");
             Tracer.Error("e {0}{1}", 2, 3);
 
-            Assert.Equal(new[] { "Verbose:d", "Information:i 1", "Warning:w", "Error:e 23" }, listener.Events);
+            var expected = new[] { "Verbose:d", "Information:i 1", "Warning:w", "Error:e 23" };
+            Assert.Equal(expected, listener.Events.Where(expected.Contains)); // other tests trace at the same time
         }
 
         public sealed class ArgumentProvider : IHttpArgumentProvider

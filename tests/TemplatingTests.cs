@@ -45,6 +45,7 @@ namespace Privobex.Tests
             [Persistent] public string Target { get; set; }
             [Persistent] public string[] Files { get; set; }
             public string NotPersistent { get; set; }
+            protected override void Execute() { }
         }
 
         [Fact]

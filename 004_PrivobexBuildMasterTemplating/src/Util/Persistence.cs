@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using Privobex.BuildMaster.Extensibility.Actions;
 
 namespace Privobex.BuildMaster.Util
@@ -22,6 +24,27 @@ namespace Privobex.BuildMaster.Util
                 flags |= BindingFlags.DeclaredOnly;
 
             return type.GetProperties(flags).Where(p => p.IsDefined(typeof(PersistentAttribute), true)).ToArray();
+        }
+
+        /// <summary>
+        /// Serializes <paramref name="value"/> and returns the bytes as base 64.
+        /// </summary>
+        public static string SerializeToBase64String(object value)
+        {
+            using (var stream = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(stream, value);
+                return Convert.ToBase64String(stream.ToArray());
+            }
+        }
+
+        /// <summary>
+        /// Deserializes the object whose bytes <paramref name="base64"/> holds.
+        /// </summary>
+        public static object DeSerializeFromBase64String(string base64)
+        {
+            using (var stream = new MemoryStream(Convert.FromBase64String(base64)))
+                return new BinaryFormatter().Deserialize(stream);
         }
     }
 }
