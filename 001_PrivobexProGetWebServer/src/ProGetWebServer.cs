@@ -110,7 +110,7 @@ namespace Privobex.ProGet.WebServer
 
         private static string GetCanonicalWebAppPath()
         {
-            string webAppPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..\\WebApp");
+            string webAppPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "WebApp");
             webAppPath = System.IO.Path.GetFullPath(webAppPath);
             if (System.IO.Directory.Exists(webAppPath))
                 return webAppPath;

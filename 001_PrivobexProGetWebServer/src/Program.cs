@@ -81,8 +81,7 @@ namespace Privobex.ProGet.WebServer
         private static bool IsRunningAsAdmin()
         {
             var currentIdentity = WindowsIdentity.GetCurrent();
-            var administrator = currentIdentity.Groups.OfType<SecurityIdentifier>().Where(s => s.IsWellKnown(WellKnownSidType.AccountAdministratorSid) || s.IsWellKnown(WellKnownSidType.BuiltinAdministratorsSid)).FirstOrDefault();
-            return administrator != null;
+            return new WindowsPrincipal(currentIdentity).IsInRole(WindowsBuiltInRole.Administrator);
         }
 
         private int Elevate(string command)
