@@ -45,10 +45,15 @@ namespace Privobex.Tests
 
         private static string Finish(RunningProgram running, int expectedExitCode)
         {
-            Assert.True(running.Process.WaitForExit(60000));
-            running.Process.WaitForExit();
+            bool exited = running.Process.WaitForExit(60000);
+            if (exited)
+                running.Process.WaitForExit(); // the output is read to its end
+            string output;
+            lock (running.Output)
+                output = running.Output.ToString();
+            Assert.True(exited, output);
             Assert.Equal(expectedExitCode, running.Process.ExitCode);
-            return running.Output.ToString();
+            return output;
         }
 
         private string Run(int expectedExitCode, params string[] args)
@@ -91,8 +96,12 @@ namespace Privobex.Tests
             // Mono sees Ctrl+C only on a terminal: script gives the program one, and passes on the Ctrl+C typed into it
             var running = this.Start("script", "-qfec", "\"mono '" + ProgramPath + "' run /urls=" + url + "\"", "/dev/null");
             Assert.Contains("<h1>ProGet</h1>", GetPage(url + "Default.aspx"));
-            running.Process.StandardInput.Write('\u0003');
-            running.Process.StandardInput.Flush();
+            for (int attempt = 0; attempt < 60 && !running.Process.WaitForExit(1000); attempt++)
+            {
+                // again, while Mono's console still takes what is typed as the terminal's answer to its setup
+                running.Process.StandardInput.Write('\u0003');
+                running.Process.StandardInput.Flush();
+            }
             Assert.Contains("Stopped.", Finish(running, 0));
 
             Assert.Contains("No server URL's specified", this.Run(0, "Run"));
