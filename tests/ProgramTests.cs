@@ -102,7 +102,7 @@ namespace Privobex.Tests
                 running.Process.StandardInput.Write('\u0003');
                 running.Process.StandardInput.Flush();
             }
-            Assert.Contains("Stopped.", Finish(running, 0));
+            Assert.Contains("Stopping the Web Server...", Finish(running, 0)); // the program may end before it says "Stopped."
 
             Assert.Contains("No server URL's specified", this.Run(0, "Run"));
         }
