@@ -95,17 +95,19 @@ unsigned HttpTerminate(unsigned flags, void *reserved)
 unsigned HttpSetServiceConfiguration(void *handle, int configId, urlacl_set *info, unsigned length, void *overlapped)
 {
     static reservation list[MAX_RESERVATIONS];
+    reservation added;
     int count;
     if (configId != HTTP_SERVICE_CONFIG_URLACL_INFO || info == NULL || info->url_prefix == NULL || info->security_descriptor == NULL)
         return ERROR_INVALID_PARAMETER;
 
     count = load(list);
-    narrow(list[count].url, info->url_prefix);
-    narrow(list[count].sddl, info->security_descriptor);
-    if (find(list, count, list[count].url) >= 0)
+    narrow(added.url, info->url_prefix);
+    narrow(added.sddl, info->security_descriptor);
+    if (find(list, count, added.url) >= 0)
         return ERROR_ALREADY_EXISTS;
     if (count == MAX_RESERVATIONS)
         return ERROR_INVALID_PARAMETER;
+    list[count] = added;
     save(list, count + 1);
     return NO_ERROR;
 }

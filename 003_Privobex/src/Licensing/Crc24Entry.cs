@@ -21,39 +21,20 @@ namespace Privobex.Licensing
         /// <exception cref="InvalidOperationException">The CRC does not match.</exception>
         public void ValidateCrc()
         {
+            // RFC 4880's CRC-24, fed the key's other bits one at a time, the most significant first
             int crc = 0xB704CE;
-            int bitCount = 0;
-            int current = 0;
             for (int i = 0; i < this.bits.Length; i++)
             {
                 if (i >= this.StartIndex && i < this.StartIndex + this.Length)
                     continue;
 
-                current = (current << 1) | (this.bits[i] ? 1 : 0);
-                if (++bitCount % 8 == 0)
-                {
-                    crc = Update(crc, current);
-                    current = 0;
-                }
-            }
-
-            if (bitCount % 8 != 0)
-                crc = Update(crc, current << (8 - bitCount % 8));
-
-            if ((crc & 0xFFFFFF) != this.Value)
-                throw new InvalidOperationException("The license key's CRC does not match.");
-        }
-
-        private static int Update(int crc, int octet)
-        {
-            crc ^= octet << 16;
-            for (int i = 0; i < 8; i++)
-            {
-                crc <<= 1;
+                crc = (crc ^ ((this.bits[i] ? 1 : 0) << 23)) << 1;
                 if ((crc & 0x1000000) != 0)
                     crc ^= 0x1864CFB;
             }
-            return crc;
+
+            if ((crc & 0xFFFFFF) != this.Value)
+                throw new InvalidOperationException("The license key's CRC does not match.");
         }
     }
 }

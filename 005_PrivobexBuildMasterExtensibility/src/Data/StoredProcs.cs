@@ -11,16 +11,10 @@ namespace Privobex.BuildMaster.Data
     /// </summary>
     public static class StoredProcs
     {
-        private static string serversFile = ConfigurationManager.AppSettings["ServersFile"];
-
         /// <summary>
         /// Gets or sets the path of the servers data file; by default the ServersFile application setting.
         /// </summary>
-        public static string ServersFile
-        {
-            get { return serversFile; }
-            set { serversFile = value; }
-        }
+        public static string ServersFile { get; set; } = ConfigurationManager.AppSettings["ServersFile"];
 
         /// <summary>
         /// Gets the row of a server.
