@@ -56,6 +56,12 @@ namespace Privobex.Tests
             return output;
         }
 
+        private static bool Said(RunningProgram running, string text)
+        {
+            lock (running.Output)
+                return running.Output.ToString().Contains(text);
+        }
+
         private string Run(int expectedExitCode, params string[] args)
         {
             return Finish(this.Start("mono", "\"" + ProgramPath + "\"", string.Join(" ", args)), expectedExitCode);
@@ -96,11 +102,13 @@ namespace Privobex.Tests
             // Mono sees Ctrl+C only on a terminal: script gives the program one, and passes on the Ctrl+C typed into it
             var running = this.Start("script", "-qfec", "\"mono '" + ProgramPath + "' run /urls=" + url + "\"", "/dev/null");
             Assert.Contains("<h1>ProGet</h1>", GetPage(url + "Default.aspx"));
-            for (int attempt = 0; attempt < 60 && !running.Process.WaitForExit(1000); attempt++)
+            // again, while Mono's console still takes what is typed as the terminal's answer to its setup;
+            // never once the program has taken it, for a Ctrl+C while Mono shuts down kills it
+            for (int attempt = 0; attempt < 20 && !running.Process.HasExited && !Said(running, "CANCEL detected"); attempt++)
             {
-                // again, while Mono's console still takes what is typed as the terminal's answer to its setup
                 running.Process.StandardInput.Write('\u0003');
                 running.Process.StandardInput.Flush();
+                running.Process.WaitForExit(3000);
             }
             Assert.Contains("Stopping the Web Server...", Finish(running, 0)); // the program may end before it says "Stopped."
 
