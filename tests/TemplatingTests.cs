@@ -33,7 +33,7 @@ namespace Privobex.Tests
         [InlineData("100%% %UNKNOWN% %APP.UNKNOWN%", "100% %UNKNOWN% %APP.UNKNOWN%")]
         [InlineData("?{%NUM%==7}yes##?{%NUM%==8}no##?{%NUM%!=8}ne##?{%NAME%}set##?{%MISSING%}unset##", "yesneset")]
         [InlineData("@{ITEMS}[%ITEM%]##", "[x][y]")]
-        [InlineData("+{}1+2*3##|+{}10-2-3##|+{0.00}%NUM%/2##|+{}1+##", "7|5|3.50|INVALID_EXPRESSION")]
+        [InlineData("+{}1+2*3##|+{}10-2-3##|+{0.00}%NUM%/2##|+{}1+##|+{}10-2+3##|+{}8/4*2##", "7|5|3.50|INVALID_EXPRESSION|11|4")]
         [InlineData("!{}%NAME%##|@{ITEMS}%NUM%", "%NAME%|@{ITEMS}7")]
         public void TemplatesReplaceValuesAndProcessBlocks(string template, string expected)
         {

@@ -36,7 +36,8 @@ namespace Privobex.BuildMaster.Templating
                 if (opCount < m.Groups["op"].Captures.Count)
                 {
                     Capture opCapture = m.Groups["op"].Captures[opCount++];
-                    while (opstack.Count > 0 && Array.IndexOf(Precedence, opCapture.Value) >= Array.IndexOf(Precedence, opstack.Peek()))
+                    // rank from the list: ^ alone, then * and / together, then + and -; one rank is applied left to right
+                    while (opstack.Count > 0 && (Array.IndexOf(Precedence, opCapture.Value) + 1) / 2 >= (Array.IndexOf(Precedence, opstack.Peek()) + 1) / 2)
                         postfix.Add(new ExpressionElement() { Value = opstack.Pop(), IsOperator = true });
                     opstack.Push(opCapture.Value);
                 }
