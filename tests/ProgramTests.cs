@@ -102,7 +102,7 @@ namespace Privobex.Tests
             // Mono sees Ctrl+C only on a terminal, and not on a "dumb" one (as CI's TERM may be): script gives the program
             // one, and passes on the Ctrl+C typed into it; exec, for a shell left waiting (as dash does) dies of the Ctrl+C
             var running = this.Start("script", "-qfec", "\"exec env TERM=xterm mono '" + ProgramPath + "' run /urls=" + url + "\"", "/dev/null");
-            Assert.Contains("<h1>ProGet</h1>", GetPage(url + "Default.aspx"));
+            Assert.Contains("<h1>ProGet</h1>", GetPage(url));
             // again, while Mono's console still takes what is typed as the terminal's answer to its setup;
             // never once the program has taken it, for a Ctrl+C while Mono shuts down kills it
             for (int attempt = 0; attempt < 20 && !running.Process.HasExited && !Said(running, "CANCEL detected"); attempt++)
