@@ -20,8 +20,9 @@ namespace Privobex.Tests
         private sealed class RecordingListener : TraceListener
         {
             public readonly List<string> Events = new List<string>();
-            public override void TraceEvent(TraceEventCache cache, string source, TraceEventType type, int id, string message) { this.Events.Add(type + ":" + message); }
-            public override void TraceEvent(TraceEventCache cache, string source, TraceEventType type, int id, string format, params object[] args) { this.Events.Add(type + ":" + string.Format(format, args)); }
+            // the list is written and read under its own lock: the listener stays added, and other tests trace from other threads
+            public override void TraceEvent(TraceEventCache cache, string source, TraceEventType type, int id, string message) { lock (this.Events) this.Events.Add(type + ":" + message); }
+            public override void TraceEvent(TraceEventCache cache, string source, TraceEventType type, int id, string format, params object[] args) { lock (this.Events) this.Events.Add(type + ":" + string.Format(format, args)); }
             public override void Write(string message) { }
             public override void WriteLine(string message) { }
         }
@@ -38,7 +39,8 @@ namespace Privobex.Tests
             Tracer.Error("e {0}{1}", 2, 3);
 
             var expected = new[] { "Verbose:d", "Information:i 1", "Warning:w", "Error:e 23" };
-            Assert.Equal(expected, listener.Events.Where(expected.Contains)); // other tests trace at the same time
+            lock (listener.Events)
+                Assert.Equal(expected, listener.Events.Where(expected.Contains)); // other tests trace at the same time
         }
 
         public sealed class ArgumentProvider : IHttpArgumentProvider

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -27,6 +28,7 @@ namespace Privobex.Tests
         {
             public Process Process;
             public readonly StringBuilder Output = new StringBuilder();
+            public Thread[] Readers;
         }
 
         private RunningProgram Start(string fileName, params string[] args)
@@ -34,12 +36,16 @@ namespace Privobex.Tests
             var info = new ProcessStartInfo(fileName, string.Join(" ", args)) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = ProgramDir };
             info.EnvironmentVariables["PRIVOBEX_STUBS_DIR"] = this.stubsDir;
             var running = new RunningProgram { Process = new Process { StartInfo = info } };
-            DataReceivedEventHandler append = (s, e) => { lock (running.Output) running.Output.AppendLine(e.Data); };
-            running.Process.OutputDataReceived += append;
-            running.Process.ErrorDataReceived += append;
             running.Process.Start();
-            running.Process.BeginOutputReadLine();
-            running.Process.BeginErrorReadLine();
+            // read as it comes, not by lines: what a terminal is sent (ESC[2J) may end no line
+            running.Readers = new[] { running.Process.StandardOutput, running.Process.StandardError }.Select(reader => new Thread(() =>
+            {
+                var buffer = new char[1024];
+                for (int read; (read = reader.Read(buffer, 0, buffer.Length)) > 0; )
+                    lock (running.Output) running.Output.Append(buffer, 0, read);
+            }) { IsBackground = true }).ToArray();
+            foreach (var reader in running.Readers)
+                reader.Start();
             return running;
         }
 
@@ -47,7 +53,8 @@ namespace Privobex.Tests
         {
             bool exited = running.Process.WaitForExit(60000);
             if (exited)
-                running.Process.WaitForExit(); // the output is read to its end
+                foreach (var reader in running.Readers)
+                    reader.Join(); // the output is read to its end
             string output;
             lock (running.Output)
                 output = running.Output.ToString();
@@ -103,8 +110,12 @@ namespace Privobex.Tests
             // one, and passes on the Ctrl+C typed into it; exec, for a shell left waiting (as dash does) dies of the Ctrl+C
             var running = this.Start("script", "-qfec", "\"exec env TERM=xterm mono '" + ProgramPath + "' run /urls=" + url + "\"", "/dev/null");
             Assert.Contains("<h1>ProGet</h1>", GetPage(url));
-            // again, while Mono's console still takes what is typed as the terminal's answer to its setup;
-            // never once the program has taken it, for a Ctrl+C while Mono shuts down kills it
+            // when the program first takes Ctrl+C, Mono sets up the terminal: it asks where the cursor is (ESC[6n), waits
+            // about a second for an answer, then clears the screen (ESC[2J). Mono does not take what is typed as the
+            // terminal's answer; it hangs, for good, on a Ctrl+C in that second: the first Ctrl+C waits for ESC[2J.
+            // Then Ctrl+C until the program has taken it, never after, for a Ctrl+C while Mono shuts down kills it
+            for (int wait = 0; wait < 600 && !running.Process.HasExited && !Said(running, "\u001b[2J"); wait++)
+                Thread.Sleep(100);
             for (int attempt = 0; attempt < 20 && !running.Process.HasExited && !Said(running, "CANCEL detected"); attempt++)
             {
                 running.Process.StandardInput.Write('\u0003');
