@@ -114,6 +114,14 @@ namespace Privobex.Tests
             var newerMinor = new JavaScriptResource { ResourcePath = "~/new.js" };
             newerMinor.CompatibleVersions.Add(new ResourceVersion(2, 2));
             Assert.Throws<InvalidOperationException>(() => manager.Register(newerMinor));
+
+            // a wrapper is as compatible as what it wraps: refused before its dependencies are registered
+            var oldPage = new DependentClientResource(otherMajor);
+            oldPage.Dependencies.Add(new JavaScriptResource { ResourcePath = "~/old-dependency.js" });
+            Assert.Throws<InvalidOperationException>(() => manager.Register(oldPage));
+            text = new StringWriter();
+            manager.Render(new HtmlTextWriter(text));
+            Assert.DoesNotContain("old-dependency.js", text.ToString());
         }
 
         [Fact]

@@ -124,7 +124,7 @@ namespace Privobex.Tests
             }
             Assert.Contains("Stopping the Web Server...", Finish(running, 0)); // the program may end before it says "Stopped."
 
-            Assert.Contains("No server URL's specified", this.Run(0, "Run"));
+            Assert.Contains("No server URL's specified", this.Run(254, "Run"));
         }
 
         [Fact]

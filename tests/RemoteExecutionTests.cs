@@ -73,7 +73,8 @@ namespace Privobex.Tests
         {
             RemoteCommandManager.Disable();
             Assert.False(RemoteCommandManager.IsEnabled());
-            Assert.Throws<NotEnabledException>(() => Run("echo"));
+            var disabled = Assert.Throws<NotEnabledException>(() => Run("echo"));
+            Assert.IsType<NotEnabledException>(Persistence.DeSerializeFromBase64String(Persistence.SerializeToBase64String(disabled)));
             RemoteCommandManager.Enable();
             Assert.True(RemoteCommandManager.IsEnabled());
 
@@ -94,6 +95,8 @@ namespace Privobex.Tests
             RemoteCommandManager.AbortCurrentExecution();
             Assert.True(running.Join(5000));
             Assert.Null(RemoteCommandManager.GetRemoteExecutionStatus());
+            busy = (AlreadyExecutingException)Persistence.DeSerializeFromBase64String(Persistence.SerializeToBase64String(busy));
+            Assert.Equal(typeof(EchoAction), busy.RemoteExecutionStatus.ActionType);
         }
 
         [Fact]

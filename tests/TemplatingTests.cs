@@ -33,11 +33,19 @@ namespace Privobex.Tests
         [InlineData("100%% %UNKNOWN% %APP.UNKNOWN%", "100% %UNKNOWN% %APP.UNKNOWN%")]
         [InlineData("?{%NUM%==7}yes##?{%NUM%==8}no##?{%NUM%!=8}ne##?{%NAME%}set##?{%MISSING%}unset##", "yesneset")]
         [InlineData("@{ITEMS}[%ITEM%]##", "[x][y]")]
-        [InlineData("+{}1+2*3##|+{}10-2-3##|+{0.00}%NUM%/2##|+{}1+##|+{}10-2+3##|+{}8/4*2##", "7|5|3.50|INVALID_EXPRESSION|11|4")]
+        [InlineData("+{}1+2*3##|+{}10-2-3##|+{0.00}%NUM%/2##|+{}1+##|+{}10-2+3##|+{}8/4*2##|+{}%NUM%/0##", "7|5|3.50|INVALID_EXPRESSION|11|4|INVALID_EXPRESSION")]
         [InlineData("!{}%NAME%##|@{ITEMS}%NUM%", "%NAME%|@{ITEMS}7")]
         public void TemplatesReplaceValuesAndProcessBlocks(string template, string expected)
         {
             Assert.Equal(expected, Process(template));
+        }
+
+        [Fact]
+        public void MathExpressionsWithoutDataTakeColumnsAsZero()
+        {
+            var writer = new StringWriter();
+            new Template("+{}%NUM%+1##").Process(new DataContext(), writer);
+            Assert.Equal("1", writer.ToString());
         }
 
         private sealed class DeployAction : ActionBase

@@ -60,6 +60,7 @@ namespace Privobex.ProGet.WebServer
             catch (Exception ex)
             {
                 Console.Error.WriteLine(ex.Message);
+                throw;
             }
         }
 

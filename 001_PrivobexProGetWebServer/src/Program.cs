@@ -121,7 +121,14 @@ namespace Privobex.ProGet.WebServer
             Console.WriteLine();
             Console.WriteLine("Interactive Mode");
             Console.WriteLine("Press CTRL+C to quit.");
-            ProGetWebServer.RunInteractively(this.Args("urls").GetValue().Split(new char[]{';'}, StringSplitOptions.RemoveEmptyEntries));
+            try
+            {
+                ProGetWebServer.RunInteractively(this.Args("urls").GetValue().Split(new char[]{';'}, StringSplitOptions.RemoveEmptyEntries));
+            }
+            catch
+            {
+                return -2; // the web server did not start; why is written
+            }
             Console.CancelKeyPress += (s, e) =>
                 {
                     Console.WriteLine("CANCEL detected. Stopping...");

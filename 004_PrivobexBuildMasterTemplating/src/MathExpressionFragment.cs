@@ -88,6 +88,8 @@ namespace Privobex.BuildMaster.Templating
                             newVal = a * b;
                             break;
                         case "/":
+                            if (b == 0)
+                                return "INVALID_EXPRESSION";
                             newVal = a / b;
                             break;
                         default:
@@ -111,7 +113,7 @@ namespace Privobex.BuildMaster.Templating
                 // symbol is data replacement
                 string column = s.Substring(1, s.Length - 2);
 
-                if (!context.CurrentDataRow.Table.Columns.Contains(column))
+                if (context.CurrentDataRow == null || !context.CurrentDataRow.Table.Columns.Contains(column))
                     return (decimal)0;
 
                 s = Util.CoalesceStr(context.CurrentDataRow[column], "");

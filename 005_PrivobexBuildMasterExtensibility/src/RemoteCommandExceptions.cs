@@ -35,12 +35,28 @@ namespace Privobex.BuildMaster.Extensibility.Actions.RemoteCommandExecution
           System.Runtime.Serialization.SerializationInfo info,
           System.Runtime.Serialization.StreamingContext context)
             : base(info, context)
-        { }
+        {
+            _RemoteExecutionStatus = (RemoteExecutionStatus)info.GetValue("RemoteExecutionStatus", typeof(RemoteExecutionStatus));
+        }
+
+        public override void GetObjectData(
+          System.Runtime.Serialization.SerializationInfo info,
+          System.Runtime.Serialization.StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("RemoteExecutionStatus", _RemoteExecutionStatus);
+        }
     }
 
     [Serializable()]
     public class NotEnabledException : RemoteCommandExecutionException
     {
         public NotEnabledException() : base() { }
+
+        protected NotEnabledException(
+          System.Runtime.Serialization.SerializationInfo info,
+          System.Runtime.Serialization.StreamingContext context)
+            : base(info, context)
+        { }
     }
 }

@@ -46,6 +46,11 @@ namespace Privobex.Web.ClientResources
             }
         }
 
+        public override IList<ResourceVersion> CompatibleVersions
+        {
+            get { return this.WrappedResource.CompatibleVersions; }
+        }
+
         internal ClientResource WrappedResource { get; private set; }
 
         /// <summary>

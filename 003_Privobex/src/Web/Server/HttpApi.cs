@@ -15,7 +15,7 @@ namespace Privobex.Web.Server
     {
         private const uint HTTP_INITIALIZE_CONFIG = 2;
         private const int HttpServiceConfigUrlAclInfo = 2;
-        private const int HttpServiceConfigQueryNext = 2;
+        private const int HttpServiceConfigQueryNext = 1;
         private const uint ERROR_INSUFFICIENT_BUFFER = 122;
         private const uint ERROR_NO_MORE_ITEMS = 259;
 
