@@ -113,10 +113,11 @@ namespace Privobex.BuildMaster.Templating
                 // symbol is data replacement
                 string column = s.Substring(1, s.Length - 2);
 
-                if (context.CurrentDataRow == null || !context.CurrentDataRow.Table.Columns.Contains(column))
+                var row = context.CurrentDataRow;
+                if (row == null || !row.Table.Columns.Contains(column))
                     return (decimal)0;
 
-                s = Util.CoalesceStr(context.CurrentDataRow[column], "");
+                s = Util.CoalesceStr(row[column], "");
             }
             if (string.IsNullOrEmpty(s))
                 return (decimal)0;

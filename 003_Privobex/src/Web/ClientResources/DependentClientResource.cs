@@ -68,10 +68,5 @@ namespace Privobex.Web.ClientResources
         public DependentClientResource()
             : base(new T())
         { }
-
-        public override IList<ResourceVersion> CompatibleVersions
-        {
-            get { return this.WrappedResource.CompatibleVersions; }
-        }
     }
 }
