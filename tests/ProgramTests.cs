@@ -14,7 +14,7 @@ namespace Privobex.Tests
     public class ProgramTests : IDisposable
     {
         private static readonly string ProgramDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
-            "..", "..", "..", "..", "001_PrivobexProGetWebServer", "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48"));
+            "..", "..", "..", "..", "Privobex.ProGet.WebServer", "bin", new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48"));
         private static readonly string ProgramPath = Path.Combine(ProgramDir, "ProGetWebServer.exe");
         private readonly string stubsDir = Path.Combine(Path.GetTempPath(), "stubs" + Guid.NewGuid().ToString("N"));
 
