@@ -34,9 +34,9 @@ namespace Privobex.BuildMaster.Templating
                 new Template(match.Groups["rgt"].Value).Process(context, rgtWriter);
                 string rgt = rgtWriter.ToString();
 
-                var op = match.Groups["op"].Value == "==";
+                var expectEqual = match.Groups["op"].Value == "==";
 
-                if (string.Equals(lft, rgt, StringComparison.OrdinalIgnoreCase) != op)
+                if (string.Equals(lft, rgt, StringComparison.OrdinalIgnoreCase) != expectEqual)
                     return;
             }
 

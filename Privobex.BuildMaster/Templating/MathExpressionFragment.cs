@@ -13,8 +13,8 @@ namespace Privobex.BuildMaster.Templating
         private static readonly Regex MathRegex = new Regex(@"^((?<sym>[^\+\-\*\/]+)(?<op>[\+\-\*\/])?)+$", RegexOptions.Compiled | RegexOptions.Singleline);
         private static readonly string[] Precedence = new string[] { "^", "*", "/", "+", "-"};
 
-        public MathExpressionFragment(string text, int startIndex, int length, string conditionalExpression)
-            : base(text, startIndex, length, conditionalExpression) { }
+        public MathExpressionFragment(string text, int startIndex, int length, string numberFormat)
+            : base(text, startIndex, length, numberFormat) { }
 
         protected override void ExtractContents(DataContext context, TextWriter writer)
         {

@@ -49,15 +49,15 @@ namespace Privobex.BuildMaster.Templating
             var stack = new Stack<string>(colAndFormat[0].Split(new char[] { '.' }, 3));
 
             string column = stack.Pop();
-            string rowName = stack.Count > 0 ? stack.Pop() : null;
+            string tableName = stack.Count > 0 ? stack.Pop() : null;
             string dsName = stack.Count > 0 ? stack.Pop() : null;
 
             string finalFormat = "0" + Util.ConcatNE(":", format);
             var localDataContext = new DataContext(context);
             if (!string.IsNullOrEmpty(dsName))
                 localDataContext.DataSetName = dsName;
-            if (!string.IsNullOrEmpty(rowName))
-                localDataContext.TableName = rowName;
+            if (!string.IsNullOrEmpty(tableName))
+                localDataContext.TableName = tableName;
 
             var dr = localDataContext.CurrentDataRow;
             if (dr == null || !dr.Table.Columns.Contains(column))

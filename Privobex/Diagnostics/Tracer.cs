@@ -32,7 +32,7 @@ namespace Privobex.Diagnostics
 		/// <param name="messageLevel">The level of the message to be traced.</param>
 		/// <param name="messageOrFormat">The message to be traced or a format for the message.</param>
 		/// <param name="args">The args used to format the message, or null.</param>
-		internal void TraceMessageViaystemDiag(MessageLevels messageLevel, string messageOrFormat, object[] args)
+		internal void TraceMessageViaSystemDiag(MessageLevels messageLevel, string messageOrFormat, object[] args)
 		{
 			TraceEventType eventType;
             switch (messageLevel)
@@ -138,7 +138,7 @@ namespace Privobex.Diagnostics
 			// skip if the instance is a SystemDiagWrapper (it traces to the listeners itself)
 			// or there aren't any trace listeners configured.
 			if (!(FactoryInstance is SystemDiagWrapper) && FactoryInstance._trace.Listeners.Count > 0)
-				FactoryInstance.TraceMessageViaystemDiag(messageLevel, messageOrFormat, args);
+				FactoryInstance.TraceMessageViaSystemDiag(messageLevel, messageOrFormat, args);
 
 			FactoryInstance.TraceMessage(messageLevel, messageOrFormat, args);
 		}

@@ -14,7 +14,7 @@ namespace Privobex.Diagnostics.Tracers
 		/// </summary>
 		protected override void TraceMessage(MessageLevels messageLevel, string messageOrFormat, object[] args)
 		{
-			this.TraceMessageViaystemDiag(messageLevel, messageOrFormat, args);
+			this.TraceMessageViaSystemDiag(messageLevel, messageOrFormat, args);
 			try
 			{
 				if (messageLevel >= MessageLevels.EventLog)

@@ -48,8 +48,8 @@ namespace Privobex.BuildMaster.Extensibility.Actions.RemoteCommandExecution
             if (remoteAction.ServerId <= 0)
                 throw new InvalidOperationException("ServerId has not been set.");
 
-            IEnumerable<Type> getAttrs = Util.Reflection.GetCustomAttributes<RequiresInterfaceAttribute>(remoteAction.GetType()).Select(a => a.RequiredInterface);
-            Type[] requiredAgentInterfaces = getAttrs.Where(t => AgentInterfaces.Contains(t)).ToArray();
+            IEnumerable<Type> declaredInterfaces = Util.Reflection.GetCustomAttributes<RequiresInterfaceAttribute>(remoteAction.GetType()).Select(a => a.RequiredInterface);
+            Type[] requiredAgentInterfaces = declaredInterfaces.Where(t => AgentInterfaces.Contains(t)).ToArray();
 
             //we only want specific interfaces - especially since it has been moved to an extension library. Some action might declare that they require something stupid like IRemoteAgent... which should not be tolerated.
             if (requiredAgentInterfaces.Length == 0)
