@@ -73,11 +73,7 @@ namespace Privobex
             object[] attributes = member.GetCustomAttributes(typeof(T), true);
 
             if (attributes.Length > 0)
-            {
-                T InstanceOfT = attributes[0] as T;
-
-                return InstanceOfT;
-            }
+                return attributes[0] as T;
             else
                 return null;
         }

@@ -50,10 +50,7 @@ namespace Privobex.BuildMaster.Templating
                 var val = property.GetValue(action, null);
                 if (val is string)
                 {
-                    var currentValue = (string)val;
-                    var newValue = ApplyTemplate(context, currentValue);
-
-                    property.SetValue(action, newValue, null);
+                    property.SetValue(action, ApplyTemplate(context, (string)val), null);
                 }
                 else if (val is string[])
                 {
@@ -61,8 +58,7 @@ namespace Privobex.BuildMaster.Templating
 
                     for (int i = 0; i < currentValue.Length; i++)
                     {
-                        var newValue = ApplyTemplate(context, currentValue[i]);
-                        currentValue[i] = newValue;
+                        currentValue[i] = ApplyTemplate(context, currentValue[i]);
                     }
 
                     property.SetValue(action, currentValue, null);
@@ -98,9 +94,7 @@ namespace Privobex.BuildMaster.Templating
                 dataRow[replacement.Key] = replacement.Value;
             }
 
-            var context = new DataContext(dataSet) { DataSetName = dataSet.DataSetName, TableName = dataTable.TableName, DataRowIndex = 0 };
-            return context;
-
+            return new DataContext(dataSet) { DataSetName = dataSet.DataSetName, TableName = dataTable.TableName, DataRowIndex = 0 };
         }
 
         private static string ApplyTemplate(DataContext dc, string value)

@@ -51,9 +51,7 @@ namespace Privobex.BuildMaster.Templating
             if (!string.IsNullOrEmpty(this.BlockExpression))
                 format = this.BlockExpression;
 
-            string result = this.Evaluate(postfix, context, format);
-            
-            writer.Write(result);
+            writer.Write(this.Evaluate(postfix, context, format));
         }
 
         private string Evaluate(List<ExpressionElement> postfix, DataContext context, string format)
@@ -115,12 +113,12 @@ namespace Privobex.BuildMaster.Templating
 
                 var row = context.CurrentDataRow;
                 if (row == null || !row.Table.Columns.Contains(column))
-                    return (decimal)0;
+                    return 0;
 
                 s = Util.CoalesceStr(row[column], "");
             }
             if (string.IsNullOrEmpty(s))
-                return (decimal)0;
+                return 0;
 
             decimal ret;
             decimal.TryParse(s, out ret);

@@ -22,7 +22,6 @@ namespace Privobex.Diagnostics.Tracers
 					using (EventLog eventLog = new EventLog(TalroVel.ApplicationName))
 					{
 						string message = args == null ? messageOrFormat : string.Format(messageOrFormat, args);
-						int length = message.Length;
 						eventLog.Source = TalroVel.ApplicationName;
 						eventLog.WriteEntry(message, EventLogEntryType.Error);
 					}

@@ -56,7 +56,7 @@ namespace Privobex.BuildMaster.Extensibility.Actions.RemoteCommandExecution
             try { inner = (Exception)Util.Persistence.DeSerializeFromBase64String(this.innerb64); }
             catch { } // eat it.
 
-            return (Exception)inner ?? (Exception)this;
+            return inner ?? this;
         }
 
 
