@@ -85,7 +85,7 @@ namespace Privobex.BuildMaster.Templating
             {
                 if (!dataTable.Columns.Contains(replacement.Key))
                 {
-                    if (replacement.Key.Equals("DATE", StringComparison.OrdinalIgnoreCase))
+                    if (replacement.Key.Equals(VariableNames.DATE, StringComparison.OrdinalIgnoreCase))
                         dataTable.Columns.Add(replacement.Key, typeof(DateTime));
                     else
                         dataTable.Columns.Add(replacement.Key, typeof(string));

@@ -126,11 +126,11 @@ namespace Privobex.BuildMaster.Extensibility.Actions.RemoteCommandExecution
                 Log(MessageLevels.Debug, "  Server: " + serverName + " (Id: " + remoteAction.ServerId + ")");
 
                 var replacer = new ActionPropertiesVariableReplacer();
-                replacer.CreateVariable("SRCDIR", srcDir);
-                replacer.CreateVariable("TRGTDIR", trgtDir);
-                replacer.CreateVariable("WRKDIR", tdir);
-                replacer.CreateVariable("APPDIR", appDir);
-                replacer.CreateVariable("ROOTDIR", rootDir);
+                replacer.CreateVariable(VariableNames.SRCDIR, srcDir);
+                replacer.CreateVariable(VariableNames.TRGTDIR, trgtDir);
+                replacer.CreateVariable(VariableNames.WRKDIR, tdir);
+                replacer.CreateVariable(VariableNames.APPDIR, appDir);
+                replacer.CreateVariable(VariableNames.ROOTDIR, rootDir);
 
                 replacer.ApplyVariableReplacementsToActionProperties(remoteAction);
 
